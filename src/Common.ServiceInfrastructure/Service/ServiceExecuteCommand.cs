@@ -1,0 +1,106 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Common.ServiceInfrastructure.ConfigurationParts;
+using Common.Support.ErrorHandling;
+using Newtonsoft.Json;
+
+namespace Common.ServiceInfrastructure.Service
+{
+    public class ServiceExecuteCommand
+    {
+        private readonly IServiceDiscoveryConfiguration _serviceDiscoveryConfiguration;
+
+        public ServiceExecuteCommand(IServiceDiscoveryConfiguration configuration)
+        {
+            _serviceDiscoveryConfiguration = configuration;
+        }
+
+        public async Task PostToService(string serviceName, string routeName, string methodName, string content)
+        {
+            await Post(serviceName, routeName, methodName, content);
+        }
+
+        public async Task<TResult> PostToServiceWithResult<TResult>(string serviceName, string routeName,
+            string methodName, string content) where TResult : class
+        {
+            var response = await Post(serviceName, routeName, methodName, content);
+            var responseString = await response.Content.ReadAsStringAsync();
+
+            var view = JsonConvert.DeserializeObject<TResult>(responseString);
+            return view;
+        }
+
+        public async Task PutToService(string serviceName, string routeName, string methodName, string content)
+        {
+            var serviceFinder = new ServiceFinder(_serviceDiscoveryConfiguration);
+            var serviceUri = await serviceFinder.GetServiceUri(serviceName);
+            var httpClient = new HttpClient
+            {
+                BaseAddress = serviceUri,
+                MaxResponseContentBufferSize = 256000,
+            };
+
+            var builder = new UriBuilder(serviceUri)
+                .WithPathSegment(routeName);
+
+            if (!string.IsNullOrEmpty(methodName))
+            {
+                builder = builder.WithPathSegment(methodName);
+            }
+
+            var content2 = new ByteArrayContent(Encoding.UTF8.GetBytes(content));
+            content2.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+
+            var httpResponse = await httpClient.PutAsync(builder.Uri, content2);
+            await httpResponse.EnsureSuccessStatusCodeOrThrowServiceException();
+        }
+
+        private async Task<HttpResponseMessage> Post(
+            string serviceName, string routeName, string methodName, string content)
+        {
+            var serviceFinder = new ServiceFinder(_serviceDiscoveryConfiguration);
+            var serviceUri = await serviceFinder.GetServiceUri(serviceName);
+            var httpClient = new HttpClient
+            {
+                BaseAddress = serviceUri,
+                MaxResponseContentBufferSize = 256000,
+            };
+            
+            var builder = new UriBuilder(serviceUri)
+                .WithPathSegment(routeName);
+
+            if (!string.IsNullOrEmpty(methodName))
+            {
+                builder = builder.WithPathSegment(methodName);
+            }
+
+            var contentBytes = Encoding.UTF8.GetBytes(content);
+            var content2 = new ByteArrayContent(contentBytes);
+            content2.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+            
+            HttpResponseMessage response = null;
+            
+            try
+            {
+                response = await httpClient.PostAsync(builder.Uri, content2);
+                await response.EnsureSuccessStatusCodeOrThrowServiceException();
+            }
+            catch
+            {
+                await Task.Delay(4000);
+                var availabilityChecker = new ServiceAvailabilityChecker(_serviceDiscoveryConfiguration, new LicenseChecker(_serviceDiscoveryConfiguration), null);
+                var isAvilable = await availabilityChecker.IsServiceAvailable(serviceName, true);
+                if (isAvilable)
+                {
+                    await Task.Delay(6000);
+                    response = await httpClient.PostAsync(builder.Uri, content2);
+                    await response.EnsureSuccessStatusCodeOrThrowServiceException();
+                }
+            }
+            
+             return response;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Common.ServiceInfrastructure.ConfigurationParts
+{
+    public class ServiceDiscoveryConfiguration : IServiceDiscoveryConfiguration
+    {
+        public Uri ConsulUri { get; set; }
+    }
+}

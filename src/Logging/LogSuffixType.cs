@@ -1,0 +1,8 @@
+namespace Common.ServiceInfrastructure.Logging
+{
+    public enum LogSuffixType
+    {
+        None,
+        YearAndMonth
+    }
+}
