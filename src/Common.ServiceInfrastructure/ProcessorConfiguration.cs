@@ -2,7 +2,6 @@ using System;
 using Common.ServiceInfrastructure.ConfigurationParts;
 using Elasticsearch.Net;
 using Nest;
-using UriBuilder.Fluent;
 
 namespace Common.ServiceInfrastructure
 {

@@ -42,7 +42,7 @@ namespace Common.ServiceInfrastructure.Logging
         {
             var logEventSearchRequest = new SearchRequest(_aliasName)
             {
-                Query = new TermQuery { Field = "referenceNumber", Value = referenceNumber },
+                Query = new TermQuery { Field = "ReferenceNumber", Value = referenceNumber },
                 Sort = new List<ISort>() { new SortField { Field = "Created", Order = SortOrder.Descending } },
                 Size = 500
             };

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Consul;
-using TaskExtensions = Common.Support.TaskExtensions;
 
 namespace Common.ServiceInfrastructure.Service
 {

@@ -14,6 +14,7 @@ namespace Common.ServiceInfrastructure.Search
         private readonly ConnectionSettings _connectionSettings;
         
         private readonly IEventLogger _eventLogger;
+        private readonly LogSuffixType _logSuffixType;
 
         public SearchRepository(ISearchConfiguration configuration)
         {
@@ -24,6 +25,7 @@ namespace Common.ServiceInfrastructure.Search
 
             _connectionSettings = ElasticConnectionFactory.GetDefaultConnectionSettings(configuration.ElasticSearchUri);
             _eventLogger = new EventLogger(configuration.OmniSearchAliasName, configuration.ElasticSearchUri, configuration.DefaultLogSuffixType);
+            _logSuffixType = configuration.DefaultLogSuffixType;
         }
 
         public async Task AddOrUpdateSearchableObject<T>(T searchableObject)
@@ -45,7 +47,7 @@ namespace Common.ServiceInfrastructure.Search
 
             var client = new ElasticClient(_connectionSettings);
             var typeName = typeof(T).FullName;
-            var indexName = typeof(T).Name.Underscore().Dasherize();
+            var indexName = "e_" + typeof(T).Name.Underscore().Dasherize() + _logSuffixType.GetSuffixString();
             var response = await client.DeleteByQueryAsync<T>(
                 s => s
                     .Type(typeName)
@@ -63,7 +65,7 @@ namespace Common.ServiceInfrastructure.Search
         {
             var client = new ElasticClient(_connectionSettings);
             var typeName = typeof(T).FullName;
-            var indexName = typeof(T).Name.Underscore().Dasherize();
+            var indexName = "e_" + typeof(T).Name.Underscore().Dasherize() + _logSuffixType.GetSuffixString();
             var response = await client.SearchAsync<T>(
                 s => s
                     .Type(typeName)

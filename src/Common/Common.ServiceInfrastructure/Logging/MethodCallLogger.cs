@@ -28,7 +28,7 @@ namespace Common.ServiceInfrastructure.Logging
 
                 var indexName = string.IsNullOrWhiteSpace(_indexNamePrefix)
                     ? $"m_{methodName.ToLower()}" + _logSuffixType.GetSuffixString()
-                    : string.Format("m_{0}-{1}", _indexNamePrefix, methodName.ToLower()).Underscore().Dasherize() + _logSuffixType.GetSuffixString();
+                    : "m_" + string.Format("{0}-{1}", _indexNamePrefix, methodName.ToLower()).Underscore().Dasherize() + _logSuffixType.GetSuffixString();
 
                 IExistsResponse indexExistsResponse = null;
 

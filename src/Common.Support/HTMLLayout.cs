@@ -1,0 +1,7 @@
+namespace Common.Support
+{
+    public enum HTMLLayout
+    {
+        Vertical
+    }
+}
