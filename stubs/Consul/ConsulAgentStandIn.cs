@@ -18,7 +18,7 @@ namespace Consul
     public sealed class ConsulAgentStandIn : IAsyncDisposable
     {
         private readonly ConcurrentDictionary<string, JObject> _services = new ConcurrentDictionary<string, JObject>();
-        private readonly ConcurrentDictionary<string, JObject> _checks = new ConcurrentDictionary<string, JObject>();
+        private readonly ConcurrentDictionary<string, string> _checkStatuses = new ConcurrentDictionary<string, string>();
         private readonly WebApplication _application;
 
         private ConsulAgentStandIn(WebApplication application)
@@ -58,7 +58,7 @@ namespace Consul
             AddService(id, (string)registration["Name"], (string)registration["Address"] ?? string.Empty, (int?)registration["Port"] ?? 0);
             if (registration["Check"] is JObject check)
             {
-                _checks[$"service:{id}"] = new JObject { ["CheckID"] = $"service:{id}", ["ServiceID"] = id, ["Status"] = check["Status"] ?? "critical", ["Output"] = string.Empty };
+                _checkStatuses[$"service:{id}"] = (string)check["Status"] ?? "critical";
             }
 
             return Results.Ok();
@@ -66,19 +66,18 @@ namespace Consul
 
         private IResult Deregister(string id)
         {
-            _checks.TryRemove($"service:{id}", out _);
+            _checkStatuses.TryRemove($"service:{id}", out _);
             return _services.TryRemove(id, out _) ? Results.Ok() : Results.NotFound($"Unknown service ID \"{id}\"");
         }
 
         private IResult PassCheck(string checkId, string note)
         {
-            if (!_checks.TryGetValue(checkId, out var check))
+            if (!_checkStatuses.ContainsKey(checkId))
             {
                 return Results.NotFound($"Unknown check ID \"{checkId}\"");
             }
 
-            check["Status"] = "passing";
-            check["Output"] = note ?? string.Empty;
+            _checkStatuses[checkId] = $"passing: {note}";
             return Results.Ok();
         }
 

@@ -66,7 +66,7 @@ namespace Nest
             {
                 Index = descriptor.IndexName,
                 Type = descriptor.TypeName ?? _settings.TypeNameInferrer(descriptor.ClrType ?? typeof(T)),
-                Id = descriptor.DocumentId ?? Guid.NewGuid().ToString(),
+                Id = descriptor.DocumentId,
                 Source = JObject.FromObject(document, _serializer)
             });
             return Task.CompletedTask;
