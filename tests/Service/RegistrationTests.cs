@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Common.ServiceInfrastructure.Service;
 using Consul;
@@ -13,10 +15,13 @@ namespace Common.ServiceInfrastructure.Tests.Service
         [Fact]
         public async Task WebServiceRegistrationWaitsForConsulAndIsRefusedWithoutALicence()
         {
-            await using var agent = await ConsulAgentStandIn.Start();
+            var freePort = new TcpListener(IPAddress.Loopback, 0);
+            freePort.Start();
+            var port = ((IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
             var configuration = new ServiceConfiguration
             {
-                ConsulUri = agent.Uri,
+                ConsulUri = new Uri($"http://127.0.0.1:{port}"),
                 ServiceName = "orders",
                 ServiceVersion = "1",
                 ServiceUri = new Uri("http://127.0.0.1:5100"),
@@ -26,9 +31,14 @@ namespace Common.ServiceInfrastructure.Tests.Service
             var output = new StringWriter();
             Console.SetOut(output);
 
-            var exception = await Assert.ThrowsAsync<Exception>(() => registrar.RegisterThisService());
+            // Consul not yet listening when the service starts
+            var registering = registrar.RegisterThisService();
+            await Task.Delay(1000);
+            await using var agent = await ConsulAgentStandIn.Start(port);
+            var exception = await Assert.ThrowsAsync<Exception>(() => registering);
 
             Assert.Equal("No valid license found for 'orders'", exception.Message);
+            Assert.Contains("Waiting for Consul..", output.ToString());
             Assert.Contains("Checking license...FAILED", output.ToString());
             Assert.False(await registrar.IsRegistered());
 

@@ -36,22 +36,48 @@ namespace Common.ServiceInfrastructure.Tests.Service
             Assert.Contains("\"8\"", await runner.GetRawResultFromUri(new System.Uri(orders.Urls.First() + "/Orders/ById/8")));
             Assert.Equal("GET9", (await runner.GetResultFromServiceWithComplexParameters<Order>("orders", "Orders", "{\"ID\":\"9\"}")).ID);
             Assert.Equal("Search9", (await runner.GetResultFromServiceWithComplexParameters<Order>("orders", "Orders", "Search", "{\"ID\":\"9\"}")).ID);
+            Assert.Equal(0, await TestService.OpenConnections());
         }
 
         [Fact]
-        public async Task FailingAnswerIsTriedAgainOnceAndEndsInServiceException()
+        public async Task FailingAnswerIsTriedAgainOnceWhileTheServiceIsListedAndEndsInServiceException()
         {
             await using var agent = await ConsulAgentStandIn.Start();
             var calls = 0;
             await using var orders = await TestService.Start(application =>
-                application.MapGet("/Orders/ById/{id}", () => Results.Text($"failure {++calls}", statusCode: 500)));
-            await TestService.Register(agent.Uri, "orders", orders);
-            var runner = new ServiceQueryRunner(new ServiceDiscoveryConfiguration { ConsulUri = agent.Uri });
+            {
+                application.MapGet("/Orders/ById/{id}", () => Results.Text($"failure {++calls}", statusCode: 500));
+                application.Map("/{name}/{**rest}", async (string name) =>
+                {
+                    using (var consulClient = new ConsulClient(config => config.Address = agent.Uri))
+                    {
+                        await consulClient.Agent.ServiceDeregister(name);
+                    }
+
+                    return Results.Text($"{name} has gone", statusCode: 503);
+                });
+            });
+            foreach (var name in new[] { "orders", "query", "search", "command" })
+            {
+                await TestService.Register(agent.Uri, name, orders);
+            }
+
+            var configuration = new ServiceDiscoveryConfiguration { ConsulUri = agent.Uri };
+            var runner = new ServiceQueryRunner(configuration);
 
             var exception = await Assert.ThrowsAsync<ServiceException>(() => runner.GetResultFromService<Order>("orders", "Orders", "ById", "7"));
 
             Assert.Equal(HttpStatusCode.InternalServerError, exception.StatusCode);
             Assert.Equal("failure 2", exception.Content);
+
+            // services that leave the catalogue as they fail are not tried again, and their failure is not lost
+            var gone = new[]
+            {
+                Assert.ThrowsAsync<ServiceException>(() => runner.GetResultFromService<Order>("query", "query", "ById", "7")),
+                Assert.ThrowsAsync<ServiceException>(() => runner.GetResultFromServiceWithComplexParameters<Order>("search", "search", "{}")),
+                Assert.ThrowsAsync<ServiceException>(() => new ServiceExecuteCommand(configuration).PostToService("command", "command", "Place", "{}"))
+            };
+            Assert.Equal(new[] { "query has gone", "search has gone", "command has gone" }, (await Task.WhenAll(gone)).Select(failure => failure.Content));
         }
 
         [Fact]
@@ -78,6 +104,7 @@ namespace Common.ServiceInfrastructure.Tests.Service
                 "POST Confirm application/json {\"ID\":\"2\"}",
                 "PUT Update application/json {\"ID\":\"3\"}"
             }, received);
+            Assert.Equal(0, await TestService.OpenConnections());
         }
     }
 }

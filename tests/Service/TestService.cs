@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Consul;
 using Microsoft.AspNetCore.Builder;
@@ -23,15 +25,41 @@ namespace Common.ServiceInfrastructure.Tests.Service
             public int Quantity { get; set; }
         }
 
+        private static int _openConnections;
+
         public static async Task<WebApplication> Start(Action<WebApplication> mapRoutes)
         {
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0, listen => listen.Use(next => async connection =>
+            {
+                Interlocked.Increment(ref _openConnections);
+                try
+                {
+                    await next(connection);
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref _openConnections);
+                }
+            })));
             var application = builder.Build();
             mapRoutes(application);
             await application.StartAsync();
             return application;
+        }
+
+        /// <summary>
+        /// the connections to the tests' services still open once their callers have had a moment to close them
+        /// </summary>
+        public static async Task<int> OpenConnections()
+        {
+            for (var i = 0; i < 20 && _openConnections > 0; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            return _openConnections;
         }
 
         public static async Task Register(Uri consulUri, string name, int port, string id = null)

@@ -19,13 +19,13 @@ namespace Common.ServiceInfrastructure.Service
 
         public async Task PostToService(string serviceName, string routeName, string methodName, string content)
         {
-            await Post(serviceName, routeName, methodName, content);
+            (await Post(serviceName, routeName, methodName, content)).Dispose();
         }
 
         public async Task<TResult> PostToServiceWithResult<TResult>(string serviceName, string routeName,
             string methodName, string content) where TResult : class
         {
-            var response = await Post(serviceName, routeName, methodName, content);
+            using var response = await Post(serviceName, routeName, methodName, content);
             var responseString = await response.Content.ReadAsStringAsync();
 
             var view = JsonConvert.DeserializeObject<TResult>(responseString);
@@ -36,7 +36,7 @@ namespace Common.ServiceInfrastructure.Service
         {
             var serviceFinder = new ServiceFinder(_serviceDiscoveryConfiguration);
             var serviceUri = await serviceFinder.GetServiceUri(serviceName);
-            var httpClient = new HttpClient
+            using var httpClient = new HttpClient
             {
                 BaseAddress = serviceUri,
                 MaxResponseContentBufferSize = 256000,
@@ -62,7 +62,7 @@ namespace Common.ServiceInfrastructure.Service
         {
             var serviceFinder = new ServiceFinder(_serviceDiscoveryConfiguration);
             var serviceUri = await serviceFinder.GetServiceUri(serviceName);
-            var httpClient = new HttpClient
+            using var httpClient = new HttpClient
             {
                 BaseAddress = serviceUri,
                 MaxResponseContentBufferSize = 256000,
@@ -97,6 +97,10 @@ namespace Common.ServiceInfrastructure.Service
                     await Task.Delay(6000);
                     response = await httpClient.PostAsync(builder.Uri, content2);
                     await response.EnsureSuccessStatusCodeOrThrowServiceException();
+                }
+                else
+                {
+                    throw;
                 }
             }
             

@@ -33,9 +33,9 @@ namespace Common.ServiceInfrastructure.Service
 
         public async Task<string> GetRawResultFromUri(Uri uri)
         {
-            var client = new HttpClient() {BaseAddress = uri, MaxResponseContentBufferSize = 256000};
+            using var client = new HttpClient() {BaseAddress = uri, MaxResponseContentBufferSize = 256000};
 
-            var response = await client.GetAsync(uri);
+            using var response = await client.GetAsync(uri);
 
             await response.EnsureSuccessStatusCodeOrThrowServiceException();
 
@@ -58,7 +58,7 @@ namespace Common.ServiceInfrastructure.Service
             var finder = new ServiceFinder(_serviceDiscoveryConfiguration);
             var uri = await finder.GetServiceUri(serviceName);
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
             client.BaseAddress = uri;
             client.MaxResponseContentBufferSize = 256000;
@@ -100,6 +100,10 @@ namespace Common.ServiceInfrastructure.Service
 
                     await response.EnsureSuccessStatusCodeOrThrowServiceException();
                 }
+                else
+                {
+                    throw;
+                }
             }
 
             if (response == null)
@@ -118,7 +122,7 @@ namespace Common.ServiceInfrastructure.Service
             var finder = new ServiceFinder(_serviceDiscoveryConfiguration);
             var uri = await finder.GetServiceUri(serviceName);
 
-            var client = new HttpClient();
+            using var client = new HttpClient();
 
             client.BaseAddress = uri;
             client.MaxResponseContentBufferSize = 256000;
@@ -170,6 +174,10 @@ namespace Common.ServiceInfrastructure.Service
                     response = await client.GetAsync(uriBuilder.Uri);
 
                     await response.EnsureSuccessStatusCodeOrThrowServiceException();
+                }
+                else
+                {
+                    throw;
                 }
             }
 

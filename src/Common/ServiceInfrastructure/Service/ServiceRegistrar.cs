@@ -102,7 +102,16 @@ namespace Common.ServiceInfrastructure.Service
             {
                 for (int i = 0; i < 100; i++)
                 {
-                    HttpResponseMessage response = await client.GetAsync(uri);
+                    HttpResponseMessage response;
+                    try
+                    {
+                        response = await client.GetAsync(uri);
+                    }
+                    catch (HttpRequestException)
+                    {
+                        // Consul not listening yet: wait for it as for a failing answer
+                        response = new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable);
+                    }
                     await Task.Delay(1000);
 
                     if (response.IsSuccessStatusCode)
