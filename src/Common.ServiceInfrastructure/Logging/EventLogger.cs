@@ -41,7 +41,7 @@ namespace Common.ServiceInfrastructure.Logging
                     await client.CreateIndexAsync(indexName,
                         index =>
                             index.Index(indexName)
-                                .Aliases(Aliases<TEvent>)
+                                .Aliases(AddGroupAlias<TEvent>)
                                 .Mappings(
                                     ms => new MappingsDescriptor()
                                         .Map<TEvent>(x => x.AutoMap())));
@@ -64,7 +64,7 @@ namespace Common.ServiceInfrastructure.Logging
             }
         }
 
-        private IPromise<IAliases> Aliases<TEvent>(AliasesDescriptor a) where TEvent : class
+        private IPromise<IAliases> AddGroupAlias<TEvent>(AliasesDescriptor a) where TEvent : class
         {
             return a.Alias(_groupNameAlias);
         }

@@ -50,10 +50,10 @@ namespace Common.ServiceInfrastructure.Service
                 builder = builder.WithPathSegment(methodName);
             }
 
-            var content2 = new ByteArrayContent(Encoding.UTF8.GetBytes(content));
-            content2.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+            var httpContent = new ByteArrayContent(Encoding.UTF8.GetBytes(content));
+            httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-            var httpResponse = await httpClient.PutAsync(builder.Uri, content2);
+            var httpResponse = await httpClient.PutAsync(builder.Uri, httpContent);
             await httpResponse.EnsureSuccessStatusCodeOrThrowServiceException();
         }
 
@@ -77,25 +77,25 @@ namespace Common.ServiceInfrastructure.Service
             }
 
             var contentBytes = Encoding.UTF8.GetBytes(content);
-            var content2 = new ByteArrayContent(contentBytes);
-            content2.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
+            var httpContent = new ByteArrayContent(contentBytes);
+            httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
             
             HttpResponseMessage response = null;
             
             try
             {
-                response = await httpClient.PostAsync(builder.Uri, content2);
+                response = await httpClient.PostAsync(builder.Uri, httpContent);
                 await response.EnsureSuccessStatusCodeOrThrowServiceException();
             }
             catch
             {
                 await Task.Delay(4000);
                 var availabilityChecker = new ServiceAvailabilityChecker(_serviceDiscoveryConfiguration, new LicenseChecker(_serviceDiscoveryConfiguration), null);
-                var isAvilable = await availabilityChecker.IsServiceAvailable(serviceName, true);
-                if (isAvilable)
+                var isAvailable = await availabilityChecker.IsServiceAvailable(serviceName, true);
+                if (isAvailable)
                 {
                     await Task.Delay(6000);
-                    response = await httpClient.PostAsync(builder.Uri, content2);
+                    response = await httpClient.PostAsync(builder.Uri, httpContent);
                     await response.EnsureSuccessStatusCodeOrThrowServiceException();
                 }
                 else

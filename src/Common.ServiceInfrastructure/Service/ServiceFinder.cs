@@ -23,9 +23,9 @@ namespace Common.ServiceInfrastructure.Service
         {
             using (var consulClient = new ConsulClient(_consulConfiguration))
             {
-                QueryResult<CatalogService[]> r = await consulClient.Catalog.Service(serviceName);
-                CatalogService service = r?.Response?.FirstOrDefault();
-                if (r?.StatusCode != HttpStatusCode.OK ||
+                QueryResult<CatalogService[]> queryResult = await consulClient.Catalog.Service(serviceName);
+                CatalogService service = queryResult?.Response?.FirstOrDefault();
+                if (queryResult?.StatusCode != HttpStatusCode.OK ||
                     string.IsNullOrEmpty(service?.ServiceAddress))
                 {
                     var discoveryConfiguration = new ServiceDiscoveryConfiguration
@@ -38,8 +38,8 @@ namespace Common.ServiceInfrastructure.Service
                     if (result)
                     {
                         await Task.Delay(6000);
-                        r = await consulClient.Catalog.Service(serviceName);
-                        service = r?.Response?.FirstOrDefault();
+                        queryResult = await consulClient.Catalog.Service(serviceName);
+                        service = queryResult?.Response?.FirstOrDefault();
                     }
                     else
                     {
