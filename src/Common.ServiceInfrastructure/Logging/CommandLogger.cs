@@ -56,7 +56,7 @@ namespace Common.ServiceInfrastructure.Logging
                 if (!aliasExistsResponse.Exists)
                 {
                     var request = new BulkAliasDescriptor();
-                    request.Add(@add => @add.Alias(_groupNameAlias).Index(indexName));
+                    request.Add(add => add.Alias(_groupNameAlias).Index(indexName));
                     await elasticClient.AliasAsync(request);
                 }
 

@@ -82,9 +82,9 @@ namespace Common.ServiceInfrastructure.Logging
             }
         }
 
-        private Nest.IPromise<Nest.IAliases> AddGroupAliasToIndex<TParameter>(AliasesDescriptor a) where TParameter : class
+        private IPromise<IAliases> AddGroupAliasToIndex<TParameter>(AliasesDescriptor a) where TParameter : class
         {
-            return ( a.Alias(_groupNameAlias) );
+            return a.Alias(_groupNameAlias);
         }
     }
 }

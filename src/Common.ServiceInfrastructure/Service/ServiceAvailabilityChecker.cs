@@ -39,7 +39,7 @@ namespace Common.ServiceInfrastructure.Service {
 
                 if (string.IsNullOrEmpty(service?.ServiceAddress)) {
                     if (_eventLogger != null) await _eventLogger.LogEvent(new ServiceNotAvailableLogEntry { AttemptNumber = 1, ServiceName = serviceName, SearchedConsulUrl = _consulUri.AbsoluteUri }, true);
-                    var reregisterUri = (string) null;
+                    string reregisterUri = null;
                     
                     if (_licenseChecker != null) {
                         reregisterUri = await _licenseChecker.GetReregistrationUrl(serviceName);

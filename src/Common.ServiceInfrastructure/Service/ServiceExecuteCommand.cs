@@ -28,8 +28,7 @@ namespace Common.ServiceInfrastructure.Service
             using var response = await Post(serviceName, routeName, methodName, content);
             var responseString = await response.Content.ReadAsStringAsync();
 
-            var view = JsonConvert.DeserializeObject<TResult>(responseString);
-            return view;
+            return JsonConvert.DeserializeObject<TResult>(responseString);
         }
 
         public async Task PutToService(string serviceName, string routeName, string methodName, string content)

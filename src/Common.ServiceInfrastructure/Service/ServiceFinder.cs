@@ -48,7 +48,7 @@ namespace Common.ServiceInfrastructure.Service
                 }
                 if (service?.ServicePort > 0)
                 {
-                    return (new System.UriBuilder(service.ServiceAddress))
+                    return new UriBuilder(service.ServiceAddress)
                         .WithPort(service.ServicePort).Uri.AbsoluteUri;
                 }
                 return service?.ServiceAddress;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Common.ServiceInfrastructure.ConfigurationParts;
 using Common.Support.ErrorHandling;
 using Humanizer;
 using Newtonsoft.Json;
@@ -12,9 +13,9 @@ namespace Common.ServiceInfrastructure.Service
 {
     public class ServiceQueryRunner
     {
-        private readonly Common.ServiceInfrastructure.ConfigurationParts.IServiceDiscoveryConfiguration _serviceDiscoveryConfiguration;
+        private readonly IServiceDiscoveryConfiguration _serviceDiscoveryConfiguration;
 
-        public ServiceQueryRunner(Common.ServiceInfrastructure.ConfigurationParts.IServiceDiscoveryConfiguration configuration)
+        public ServiceQueryRunner(IServiceDiscoveryConfiguration configuration)
         {
             _serviceDiscoveryConfiguration = configuration;
         }
@@ -63,9 +64,7 @@ namespace Common.ServiceInfrastructure.Service
             client.BaseAddress = uri;
             client.MaxResponseContentBufferSize = 256000;
 
-            UriBuilder uriBuilder = null;
-
-            uriBuilder = new UriBuilder(uri).WithPathSegment(routeName);
+            var uriBuilder = new UriBuilder(uri).WithPathSegment(routeName);
 
             if (!string.IsNullOrEmpty(methodName))
             {
@@ -85,7 +84,7 @@ namespace Common.ServiceInfrastructure.Service
 
                 await response.EnsureSuccessStatusCodeOrThrowServiceException();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Wait a few seconds, to see if the problem is with Consul not get it right
                 await Task.Delay(4.Seconds());
@@ -127,9 +126,7 @@ namespace Common.ServiceInfrastructure.Service
             client.BaseAddress = uri;
             client.MaxResponseContentBufferSize = 256000;
 
-            UriBuilder uriBuilder = null;
-
-            uriBuilder = new UriBuilder(uri).WithPathSegment(routeName);
+            var uriBuilder = new UriBuilder(uri).WithPathSegment(routeName);
 
             if (!string.IsNullOrEmpty(methodName))
             {
@@ -160,7 +157,7 @@ namespace Common.ServiceInfrastructure.Service
 
                 await response.EnsureSuccessStatusCodeOrThrowServiceException();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Wait a few seconds, to see if the problem is with Consul not get it right
                 await Task.Delay(4.Seconds());

@@ -133,13 +133,11 @@ namespace Common.ServiceInfrastructure.Service
     {
         public async Task<HttpResponseMessage> Go(string name, string funcReregisterServicesUrl)
         {
-            using (var client = new System.Net.Http.HttpClient())
+            using (var client = new HttpClient())
             {
                 var request = new StringContent(name);
 
-                var response = await client.PostAsync(funcReregisterServicesUrl, request);
-
-                return response;
+                return await client.PostAsync(funcReregisterServicesUrl, request);
             }
         }
     }
